@@ -195,7 +195,7 @@ public class TimeSeries : MonoBehaviour{
 				.Limit (1000);
 		// find out what the next game to play should be
 		var nextPatternToTrade = ParseObject.GetQuery("data").WhereEqualTo("track","Instinct_GC")
-			.WhereDoesNotMatchesKeyInQuery("iddd","iddd",patternsAlreadyTraded);
+			.WhereDoesNotMatchesKeyInQuery("objectId","iddd",patternsAlreadyTraded);
 		Task<IEnumerable<ParseObject>> tt=nextPatternToTrade.FindAsync();
 		// Polls the task each frame, because a coroutine cannot await a Task.
 		while(!tt.IsCompleted)
