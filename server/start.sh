@@ -10,7 +10,9 @@ su postgres -c 'createuser parse' 2>/dev/null && echo "ALTER ROLE parse PASSWORD
 su postgres -c 'createdb -O parse parse' 2>/dev/null || true
 [ -d node_modules ] || npm ci --no-audit --no-fund
 if ! curl -sf "$url/health" >/dev/null; then
-	nohup node_modules/.bin/parse-server config.js >parse-server.log 2>&1 &
+	# Run where the uploaded files are kept, beside the database, which outlives this checkout.
+	mkdir -p /var/lib/parse-server
+	(cd /var/lib/parse-server && nohup node "$OLDPWD/node_modules/.bin/parse-server" "$OLDPWD/config.js" >"$OLDPWD/parse-server.log" 2>&1 &)
 	for i in $(seq 60); do
 		curl -sf "$url/health" >/dev/null && break
 		sleep 1
