@@ -105,27 +105,29 @@ public class Tests
 	public void CandleSpansItsBarInItsColour()
 	{
 		var ts = Chart();
-		ts.pscale = 2f;
 		Color Bar(float open, float close, int trend, bool multiColor)
 		{
 			ts.multiColorBars = multiColor;
 			var candle = ((GameObject)UnityEngine.Object.Instantiate(ts.candlePrefab)).GetComponent<Candle>();
 			candle.init(open, 12f, 8f, close, 100f, 3, 1f, ts, trend);
-			Assert.Equal(new Vector3(3f, 20f, 0f), candle.transform.position);
-			Assert.Equal(8f, candle.transform.localScale.y);
-			Assert.Equal((open + close), candle.body.transform.position.y);
-			Assert.Equal(2f * Math.Abs(close - open), candle.body.transform.localScale.y);
-			ts.pscale = 4f;
-			Step(1);
-			Assert.Equal(16f, candle.transform.localScale.y);
-			ts.pscale = 2f;
 			return candle.body.GetComponent<Renderer>().material.color;
 		}
-		Assert.Equal(Color.white, Bar(9f, 11f, 1, false));
 		Assert.Equal(Color.black, Bar(11f, 9f, 1, false));
+		Assert.Equal(Color.white, Bar(9f, 11f, 1, false));
 		Assert.Equal(ts.plGreen, Bar(11f, 9f, 1, true));
 		Assert.Equal(ts.plRed, Bar(9f, 11f, -1, true));
 		Assert.Equal(Color.white, Bar(9f, 11f, 0, true));
+		ts.pscale = 2f;
+		var bar = ((GameObject)UnityEngine.Object.Instantiate(ts.candlePrefab)).GetComponent<Candle>();
+		bar.init(11f, 12f, 8f, 9f, 100f, 3, 1f, ts, 0);
+		Assert.Equal(new Vector3(3f, 20f, 0f), bar.transform.position);
+		Assert.Equal(8f, bar.transform.localScale.y);
+		Assert.Equal(new Vector3(3f, 20f, 0f), bar.body.transform.position);
+		Assert.Equal(4f, bar.body.transform.localScale.y);
+		ts.pscale = 4f;
+		Step(1);
+		Assert.Equal(16f, bar.transform.localScale.y);
+		Assert.Equal(40f, bar.body.transform.position.y);
 	}
 
 	[Fact]
@@ -217,8 +219,8 @@ public class Tests
 		Until(() => Rows(ts).Length == 2);
 		Assert.NotEqual(Rows(ts)[0].Get<string>("iddd"), Rows(ts)[1].Get<string>("iddd"));
 		ts = (TimeSeries)Player.Load("game");
-		Step(100, 0f);
-		Thread.Sleep(500);
+		Step(1, 0f);
+		Thread.Sleep(1000);
 		Step(10, 0f);
 		Assert.Equal("Reading data . . . ", ts.the_pl.text);
 	}
@@ -236,7 +238,7 @@ public class Tests
 		Assert.Equal((ts.data.Length - 10).ToString(), ts.the_time.text);
 		Assert.Equal(9f / (ts.data.Length - 1), ts.timeleft_slider.value);
 		// 2 s of the round have passed.
-		Until(() => Rows(ts)[0].TryGetValue("completedGame", out bool done) && !done);
+		Until(() => Rows(ts).Any(row => row.TryGetValue("completedGame", out bool done) && !done));
 		ts.buy();
 		Step(3);
 		var pl = -(Shares(ts) * Close(ts, 10)) + Shares(ts) * Close(ts, 11);
@@ -301,12 +303,13 @@ public class Tests
 		var ts = Round();
 		ts.speed.value = 0.95f;
 		ts.buy();
-		Printed(() => Step(ts.data.Length + 8), "self-assessment shown");
+		Assert.DoesNotContain("self-assessment shown", Printed(() => Step(ts.data.Length), "bars left: 0"));
+		Printed(() => Step(8), "self-assessment shown");
 		Assert.False(ts.button_buy.interactable || ts.button_sell.interactable);
 		Assert.Equal(0.95f, PlayerPrefs.GetFloat("speed"));
 		var last = ts.data.Length - 2;
 		var pl = Shares(ts) * Close(ts, last) - Shares(ts) * Close(ts, 1);
-		Until(() => Rows(ts)[0].TryGetValue("completedGame", out bool done) && done);
+		Until(() => Rows(ts).Any(row => row.TryGetValue("completedGame", out bool done) && done));
 		Assert.Equal(pl, Rows(ts)[0].Get<float>("pl"), 0.5f);
 		Assert.Equal(Shares(ts), Rows(ts)[0].Get<float>("vol"), 0.01f);
 		var recording = "tradedate " + Rows(ts)[0].Get<string>("ticker").Split('.')[1] + ", track Instinct, pl " + Rows(ts)[0].Get<float>("pl");
@@ -321,7 +324,7 @@ public class Tests
 		ts.skillSlider.value = 0.7f;
 		ts.commentsInputField.text = "steady";
 		Printed(ts.SubmitSelfAssessment, "scene mainmenu");
-		Until(() => Rows(ts)[0].TryGetValue("comments_self_assess", out string comments) && comments == "steady");
+		Until(() => Rows(ts).Any(row => row.TryGetValue("comments_self_assess", out string comments) && comments == "steady"));
 		Assert.Equal(0.7f, Rows(ts)[0].Get<float>("skill_self_assess"));
 	}
 
