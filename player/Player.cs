@@ -61,10 +61,14 @@ public static class Player
 				Load(words[1]);
 			else if (words.Length == 1)
 				script.GetType().GetMethod(words[0]).Invoke(script, null);
-			else if (script.GetType().GetField(words[0]).GetValue(script) is Text text)
-				text.text = words[1];
 			else
-				((Slider)script.GetType().GetField(words[0]).GetValue(script)).value = float.Parse(words[1], CultureInfo.InvariantCulture);
+			{
+				var field = script.GetType().GetField(words[0]).GetValue(script);
+				if (field is Text text)
+					text.text = words[1];
+				else
+					((Slider)field).value = float.Parse(words[1], CultureInfo.InvariantCulture);
+			}
 		}
 		catch (Exception e)
 		{

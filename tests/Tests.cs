@@ -78,7 +78,15 @@ public class Tests
 		return ts;
 	}
 
-	static ParseObject[] Rows(TimeSeries ts) => ParseObject.GetQuery("trading_data").WhereEqualTo("username", ParseUser.CurrentUser.Username).FindAsync().Result.ToArray();
+	static ParseObject[] Rows() => ParseObject.GetQuery("trading_data").WhereEqualTo("username", ParseUser.CurrentUser.Username).FindAsync().Result.ToArray();
+
+	// The current user's row once it shows the save.
+	static ParseObject Saved(Func<ParseObject, bool> shows)
+	{
+		ParseObject row = null;
+		Until(() => (row = Rows().FirstOrDefault(shows)) != null);
+		return row;
+	}
 
 	static float Close(TimeSeries ts, int bar) => float.Parse(ts.data[bar].Split(',')[4]);
 
@@ -209,15 +217,16 @@ public class Tests
 	public void RoundsTakeEachUntradedPatternThenNone()
 	{
 		var ts = Round();
-		Until(() => Rows(ts).Length == 1);
-		var pattern = ParseObject.GetQuery("data").WhereEqualTo("ticker", Rows(ts)[0].Get<string>("ticker")).FirstAsync().Result;
-		Assert.Equal(pattern.ObjectId, Rows(ts)[0].Get<string>("iddd"));
-		Assert.Equal("Instinct", Rows(ts)[0].Get<string>("track"));
+		Until(() => Rows().Length == 1);
+		var row = Rows()[0];
+		var pattern = ParseObject.GetQuery("data").WhereEqualTo("ticker", row.Get<string>("ticker")).FirstAsync().Result;
+		Assert.Equal(pattern.ObjectId, row.Get<string>("iddd"));
+		Assert.Equal("Instinct", row.Get<string>("track"));
 		Assert.Equal(File.ReadAllText(server + pattern.Get<string>("ticker") + ".csv"), string.Join("\n", ts.data));
 		ts = (TimeSeries)Player.Load("game");
 		Until(() => ts.the_pl.text == "Done");
-		Until(() => Rows(ts).Length == 2);
-		Assert.NotEqual(Rows(ts)[0].Get<string>("iddd"), Rows(ts)[1].Get<string>("iddd"));
+		Until(() => Rows().Length == 2);
+		Assert.Equal(1, Rows().Count(r => r.Get<string>("iddd") != pattern.ObjectId));
 		ts = (TimeSeries)Player.Load("game");
 		Step(1, 0f);
 		Thread.Sleep(1000);
@@ -238,7 +247,7 @@ public class Tests
 		Assert.Equal((ts.data.Length - 10).ToString(), ts.the_time.text);
 		Assert.Equal(9f / (ts.data.Length - 1), ts.timeleft_slider.value);
 		// 2 s of the round have passed.
-		Until(() => Rows(ts).Any(row => row.TryGetValue("completedGame", out bool done) && !done));
+		Saved(row => row.TryGetValue("completedGame", out bool done) && !done);
 		ts.buy();
 		Step(3);
 		var pl = -(Shares(ts) * Close(ts, 10)) + Shares(ts) * Close(ts, 11);
@@ -309,10 +318,10 @@ public class Tests
 		Assert.Equal(0.95f, PlayerPrefs.GetFloat("speed"));
 		var last = ts.data.Length - 2;
 		var pl = Shares(ts) * Close(ts, last) - Shares(ts) * Close(ts, 1);
-		Until(() => Rows(ts).Any(row => row.TryGetValue("completedGame", out bool done) && done));
-		Assert.Equal(pl, Rows(ts)[0].Get<float>("pl"), 0.5f);
-		Assert.Equal(Shares(ts), Rows(ts)[0].Get<float>("vol"), 0.01f);
-		var recording = "tradedate " + Rows(ts)[0].Get<string>("ticker").Split('.')[1] + ", track Instinct, pl " + Rows(ts)[0].Get<float>("pl");
+		var row = Saved(r => r.TryGetValue("completedGame", out bool done) && done);
+		Assert.Equal(pl, row.Get<float>("pl"), 0.5f);
+		Assert.Equal(Shares(ts), row.Get<float>("vol"), 0.01f);
+		var recording = "tradedate " + row.Get<string>("ticker").Split('.')[1] + ", track Instinct, pl " + row.Get<float>("pl");
 		Assert.Contains(recording, Printed(ts.everyplayshare, "share recording"));
 		Assert.Contains(recording, Printed(ts.everyplayreplay, "replay recording"));
 	}
@@ -324,8 +333,7 @@ public class Tests
 		ts.skillSlider.value = 0.7f;
 		ts.commentsInputField.text = "steady";
 		Printed(ts.SubmitSelfAssessment, "scene mainmenu");
-		Until(() => Rows(ts).Any(row => row.TryGetValue("comments_self_assess", out string comments) && comments == "steady"));
-		Assert.Equal(0.7f, Rows(ts)[0].Get<float>("skill_self_assess"));
+		Assert.Equal(0.7f, Saved(row => row.TryGetValue("comments_self_assess", out string comments) && comments == "steady").Get<float>("skill_self_assess"));
 	}
 
 	[Fact]
