@@ -122,12 +122,13 @@ public class TimeSeries : MonoBehaviour{
 
 	/// <summary>
 	/// Unhooks the static Everyplay events so a reloaded scene does not leave handlers on a
-	/// destroyed object.
+	/// destroyed object, and restarts time that pause stopped.
 	/// </summary>
 	void OnDestroy() {
 			
 		Everyplay.RecordingStarted -= RecordingStarted;
 		Everyplay.RecordingStopped -= RecordingStopped;
+		Time.timeScale=1f;
 
 	}
 
@@ -202,10 +203,11 @@ public class TimeSeries : MonoBehaviour{
 		{
 			yield return null;
 		}
-		// A failed or cancelled query leaves dataIsReady false, so Update keeps returning early
-		// and the round never starts.
+		// A failed or cancelled query shows an error and leaves dataIsReady false, so Update keeps
+		// returning early and the round never starts.
 		if(tt.IsFaulted || tt.IsCanceled)
 		{
+			the_pl.text="Error reading data . . . ";
 		}else{
 		
 
@@ -243,6 +245,13 @@ public class TimeSeries : MonoBehaviour{
 				
 				yield return urlRequest;
 				
+				// A failed download saves no session row, so the pattern stays untraded.
+				if(urlRequest.error!=null)
+				{
+					the_pl.text="Error reading data . . . ";
+					yield break;
+				}
+
 				string leText=urlRequest.text;
 				
 				// record the new game being played . . .

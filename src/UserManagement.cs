@@ -60,8 +60,8 @@ public class UserManagement : MonoBehaviour {
 
 	public void call_completion_form()
 	{
-		// Sends the username and user object id as query parameters.
-		string extra="?SQF_GAMER="+ParseUser.CurrentUser.Username+"&SQF_COMPLETIONCODE="+ParseUser.CurrentUser.ObjectId;
+		// Sends the username, escaped, and user object id as query parameters.
+		string extra="?SQF_GAMER="+System.Uri.EscapeDataString(ParseUser.CurrentUser.Username)+"&SQF_COMPLETIONCODE="+ParseUser.CurrentUser.ObjectId;
 		StartCoroutine(openWebPage("completion",extra));
 	}
 		

@@ -1,6 +1,7 @@
 // One test a job, through the scenes as the player builds them; all but the first three need the
 // server that server/start.sh starts. The engine's state is static, so the tests run one at a time.
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
@@ -232,6 +233,26 @@ public class Tests
 		Thread.Sleep(1000);
 		Step(10, 0f);
 		Assert.Equal("Reading data . . . ", ts.the_pl.text);
+		// A pattern that only this user sees, whose file the server doesn't have.
+		var missing = new ParseObject("data");
+		missing["track"] = "Instinct_GC";
+		missing["ticker"] = "MISSING.20000101";
+		missing["datafile"] = new { __type = "File", name = "missing.csv" };
+		missing["ACL"] = new Dictionary<string, object> { [ParseUser.CurrentUser.ObjectId] = new { read = true } };
+		missing.SaveAsync().Wait();
+		ts = (TimeSeries)Player.Load("game");
+		Until(() => ts.the_pl.text == "Error reading data . . . ");
+		Assert.Equal(2, Rows().Length);
+		ParseClient.Initialize("trading", "http://localhost:9/parse");
+		try
+		{
+			ts = (TimeSeries)Player.Load("game");
+			Until(() => ts.the_pl.text == "Error reading data . . . ");
+		}
+		finally
+		{
+			Player.Connect();
+		}
 	}
 
 	[Fact]
@@ -289,6 +310,12 @@ public class Tests
 		ts.pause();
 		Step(1);
 		Assert.Equal((ts.data.Length - 3).ToString(), ts.the_time.text);
+		// Restarting while paused lets the next round's time run.
+		ts.pause();
+		Printed(ts.reset, "scene login");
+		ts = Round();
+		Step(1);
+		Assert.Equal((ts.data.Length - 2).ToString(), ts.the_time.text);
 	}
 
 	[Fact]

@@ -332,6 +332,8 @@ namespace UnityEngine
 
 		public bool isDone => download.IsCompleted;
 		public string text => download.IsCompletedSuccessfully ? download.Result : string.Empty;
+		// Null unless the download failed.
+		public string error => download.IsCanceled ? "cancelled" : download.Exception?.GetBaseException().Message;
 	}
 
 	/// <summary>
