@@ -167,9 +167,9 @@ public class TimeSeries : MonoBehaviour{
 		
 
 		// A stored value of 0 (the default) means the effect is on; any other value turns it off.
-		playSoundFX=PlayerPrefs.GetInt("muteSounds",0)==0 ? true : false;
-		playTradeFX=PlayerPrefs.GetInt("killTradeFX",0)==0 ? true : false;
-		playPLFX=PlayerPrefs.GetInt("bKillPLFX",0)==0 ? true : false;
+		playSoundFX=PlayerPrefs.GetInt("muteSounds",0)==0;
+		playTradeFX=PlayerPrefs.GetInt("killTradeFX",0)==0;
+		playPLFX=PlayerPrefs.GetInt("bKillPLFX",0)==0;
 
 		version=PlayerPrefs.GetString("version",string.Empty);
 		mult =PlayerPrefs.GetFloat("mult",1f);
@@ -228,19 +228,18 @@ public class TimeSeries : MonoBehaviour{
 			{	
 				if(length==stoppage)
 				{
-					ParseObject po=p;
 					// figure out the ticker
 					if(tracktype=="Instinct")
 					{
 						// For Instinct the stored ticker is split on '.', and the part after the
 						// first dot is used for display.
-						ticker=po.Get<string>("ticker").Split('.')[1];
+						ticker=p.Get<string>("ticker").Split('.')[1];
 					}else{
-						ticker=po.Get<string>("ticker");
+						ticker=p.Get<string>("ticker");
 					}
 				
 				// get the data file associated with this selected pattern
-				ParseFile leUrl = po.Get<ParseFile>("datafile");
+				ParseFile leUrl = p.Get<ParseFile>("datafile");
 				WWW urlRequest = new WWW(leUrl.Url.ToString());
 				
 				yield return urlRequest;
@@ -256,10 +255,10 @@ public class TimeSeries : MonoBehaviour{
 				
 				// record the new game being played . . .
 				currentGameSession=new ParseObject("trading_data");
-				currentGameSession["iddd"]=po.ObjectId;
+				currentGameSession["iddd"]=p.ObjectId;
 				currentGameSession["username"]=ParseUser.CurrentUser.Username;
 
-				currentGameSession["ticker"]=po.Get<string>("ticker");
+				currentGameSession["ticker"]=p.Get<string>("ticker");
 				currentGameSession["track"]=tracktype;
 				currentGameSession["trades"]=string.Empty;
 				currentGameSession["pl"]=0f;

@@ -34,9 +34,8 @@ public class UserManagement : MonoBehaviour {
 		}
 		if(!t.IsCanceled && !t.IsFaulted)
 		{
-			ParseObject results=t.Result;
 			string value;
-			if(results.TryGetValue<string>("val",out value))
+			if(t.Result.TryGetValue<string>("val",out value))
 			{
 				Application.OpenURL(value+extra);
 			}
