@@ -197,21 +197,21 @@ public class TimeSeries : MonoBehaviour{
 		// find out what the next game to play should be
 		var nextPatternToTrade = ParseObject.GetQuery("data").WhereEqualTo("track","Instinct_GC")
 			.WhereDoesNotMatchesKeyInQuery("objectId","iddd",patternsAlreadyTraded);
-		Task<IEnumerable<ParseObject>> tt=nextPatternToTrade.FindAsync();
+		Task<IEnumerable<ParseObject>> findTask=nextPatternToTrade.FindAsync();
 		// Polls the task each frame, because a coroutine cannot await a Task.
-		while(!tt.IsCompleted)
+		while(!findTask.IsCompleted)
 		{
 			yield return null;
 		}
 		// A failed or cancelled query shows an error and leaves dataIsReady false, so Update keeps
 		// returning early and the round never starts.
-		if(tt.IsFaulted || tt.IsCanceled)
+		if(findTask.IsFaulted || findTask.IsCanceled)
 		{
 			the_pl.text="Error reading data . . . ";
 		}else{
 		
 
-		IEnumerable<ParseObject> results=tt.Result;
+		IEnumerable<ParseObject> results=findTask.Result;
 			int length=0;
 			foreach(ParseObject p in results)
 			{
@@ -378,10 +378,10 @@ public class TimeSeries : MonoBehaviour{
 					// pl reporting goes here
 						float trade_result=size_shr*(tradeTracker.startPoint.y-close);
 					
-					PLScore pl  =((GameObject)Instantiate(plScorePrefab)).GetComponent<PLScore>();
-					pl.gameObject.transform.position=new Vector3(index,close*pscale,-2f);
-					pl.pl.text=trade_result > 0f ? "Won: "+trade_result.ToString("F0") : "Lost: "+trade_result.ToString("F0");
-					Destroy(pl.gameObject,4f);
+					PLScore plScore=((GameObject)Instantiate(plScorePrefab)).GetComponent<PLScore>();
+					plScore.gameObject.transform.position=new Vector3(index,close*pscale,-2f);
+					plScore.pl.text=trade_result > 0f ? "Won: "+trade_result.ToString("F0") : "Lost: "+trade_result.ToString("F0");
+					Destroy(plScore.gameObject,4f);
 						
 					if(trade_result > 0)
 					{
@@ -478,12 +478,12 @@ public class TimeSeries : MonoBehaviour{
 					// pl reporting goes here
 					float trade_result=size_shr*(close-tradeTracker.startPoint.y);
 					
-					PLScore pl  =((GameObject)Instantiate(plScorePrefab)).GetComponent<PLScore>();
-					pl.gameObject.transform.position=new Vector3(index,close*pscale,-2f);
+					PLScore plScore=((GameObject)Instantiate(plScorePrefab)).GetComponent<PLScore>();
+					plScore.gameObject.transform.position=new Vector3(index,close*pscale,-2f);
 					
-					pl.pl.text=trade_result > 0f ? "Won: "+trade_result.ToString("F0") : "Lost: "+trade_result.ToString("F0");
+					plScore.pl.text=trade_result > 0f ? "Won: "+trade_result.ToString("F0") : "Lost: "+trade_result.ToString("F0");
 					
-					Destroy(pl.gameObject,4f);
+					Destroy(plScore.gameObject,4f);
 						
 					if(trade_result > 0)
 					{
@@ -661,8 +661,8 @@ public class TimeSeries : MonoBehaviour{
 		if(paused)
 			return;
 
-		// Keeps this object at the vertical middle of the latest bar; Start also places the camera
-		// from this position on the first bar.
+		// Keeps this object at the vertical middle of the latest bar; on the first bar the camera is
+		// also placed from this position.
 		transform.position=new Vector3(index,0.5f*pscale*(open+close),0f);
 
 	
